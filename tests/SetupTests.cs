@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using VelsaBex.API;
 using VelsaBex.Console;
 using Xunit;
 
@@ -29,6 +30,8 @@ namespace VelsaBex.Tests
             File.WriteAllText(project, "");
             File.Delete(Node.CallsLog);
             Program.Start(new[] { "uninstall" });
+            // As at the program's start, the default settings are written before the dialog opens.
+            new AppLogger();
         }
 
         public void Dispose()

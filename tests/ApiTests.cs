@@ -218,21 +218,21 @@ namespace VelsaBex.Tests
             HttpResponseMessage response = await node.Client.PostAsync("api/Server/Restart", new StringContent(""));
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.True(SpinWait.SpinUntil(() => Node.Calls().Any(c => c.StartsWith("schtasks.exe")), 5000));
+            Assert.True(SpinWait.SpinUntil(() => Node.Restarts().Any(), 5000));
             Assert.Matches("\"/create\" \"/f\" \"/tn\" \".+\" \"/tr\" \"shutdown /r /t 60\" \"/sc\" \"once\" \"/st\" \"\\d\\d:\\d\\d\"",
-                Node.Calls().Last(c => c.StartsWith("schtasks.exe")));
+                Node.Restarts().Last());
         }
 
         [Fact]
         public void The_timer_restarts_the_server_at_restart_time_when_no_job_is_solved()
         {
-            int before = Node.Calls().Count(c => c.StartsWith("schtasks.exe"));
+            int before = Node.Restarts().Length;
             Constants.RestartTime = DateTime.Now.ToString("HH:mm:00");
 
             Program.Refresh(node.AppCore);
             Constants.RestartTime = null;
 
-            Assert.True(SpinWait.SpinUntil(() => Node.Calls().Count(c => c.StartsWith("schtasks.exe")) > before, 5000));
+            Assert.True(SpinWait.SpinUntil(() => Node.Restarts().Length > before, 5000));
         }
 
         [Fact]

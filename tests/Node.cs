@@ -34,6 +34,14 @@ namespace VelsaBex.Tests
             return File.Exists(CallsLog) ? File.ReadAllLines(CallsLog) : new string[0];
         }
 
+        /// <summary>
+        /// The reboots scheduled so far: the calls of the schtasks.exe stand-in.
+        /// </summary>
+        public static string[] Restarts()
+        {
+            return Array.FindAll(Calls(), call => call.StartsWith("schtasks.exe"));
+        }
+
         public static string NewFolder()
         {
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "VelsaBex" + Guid.NewGuid().ToString("N"))).FullName;

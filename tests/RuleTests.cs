@@ -30,11 +30,6 @@ namespace VelsaBex.Tests
             return sessions.Select(s => s.ProcessId).ToArray();
         }
 
-        private static int Restarts()
-        {
-            return Node.Calls().Count(c => c.StartsWith("schtasks.exe"));
-        }
-
         [Fact]
         public void The_restart_fires_only_within_a_minute_of_its_time_and_waits_while_a_job_is_solved()
         {
@@ -51,15 +46,15 @@ namespace VelsaBex.Tests
             Assert.True(ProcessTools.VerifySolving(new List<AutoDeskProcess> { Session(5, "acad", AutoDeskProcess.STATUS_SOLVING_OPTSET) }));
             Assert.False(ProcessTools.VerifySolving(Sessions));
 
-            int before = Restarts();
+            int before = Node.Restarts().Length;
             appCore.VeryfyRestartTime(due, true);
             appCore.VeryfyRestartTime(later, false);
             appCore.VeryfyRestartTime(past, false);
             appCore.VeryfyRestartTime(due, false);
 
-            Assert.True(SpinWait.SpinUntil(() => Restarts() > before, 5000));
+            Assert.True(SpinWait.SpinUntil(() => Node.Restarts().Length > before, 5000));
             Thread.Sleep(500);
-            Assert.Equal(before + 1, Restarts());
+            Assert.Equal(before + 1, Node.Restarts().Length);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -12,6 +13,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using VelsaBex.API;
+using VelsaBex.API.Tools;
 using VelsaBex.Console;
 using Xunit;
 
@@ -65,6 +67,16 @@ namespace VelsaBex.Tests
         public Process StartSession()
         {
             return Process.Start(Node.Revit);
+        }
+
+        /// <summary>
+        /// A session that keeps one core busy: sha256sum reading /dev/zero, under the name Revit.exe.
+        /// </summary>
+        public Process StartBusySession()
+        {
+            string busy = Path.Combine(Node.NewFolder(), "Revit.exe");
+            File.Copy("/usr/bin/sha256sum", busy);
+            return Process.Start(busy, "/dev/zero");
         }
 
         public async Task<HttpResponseMessage> Post(string path, object body)
@@ -131,17 +143,25 @@ namespace VelsaBex.Tests
         public async Task Get_session_lists_the_running_sessions()
         {
             using (Process session = node.StartSession())
+            using (Process busy = node.StartBusySession())
             {
+                // One sample each: the CPU usage of a session is its own, not zero nor another's.
+                Constants.SetAppSetting("CPUIterations", "1");
+                List<AutoDeskProcess> earlier = ProcessTools.GetAutoDeskProcesses();
                 Program.Refresh(node.AppCore);
+                Constants.SetAppSetting("CPUIterations", "");
 
                 JArray sessions = JArray.Parse(await node.Client.GetStringAsync("api/Session"));
 
                 JToken listed = sessions.Single(s => (int)s["processId"] == session.Id);
                 Assert.StartsWith("Revit", (string)listed["processName"]);
                 Assert.Equal(AutoDeskProcess.STATUS_NOT_RESPONDING, (string)listed["status"]);
-                Assert.NotNull(listed["cpuUsage"]);
+                Assert.True((double)listed["cpuUsage"] < 20);
+                Assert.True((double)sessions.Single(s => (int)s["processId"] == busy.Id)["cpuUsage"] > 50);
                 Assert.True(TimeSpan.Parse((string)listed["timeRunning"]) >= TimeSpan.Zero);
+                Assert.Contains(earlier, s => s.ProcessId == session.Id);
                 session.Kill();
+                busy.Kill();
             }
         }
 

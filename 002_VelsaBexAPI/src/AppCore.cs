@@ -279,18 +279,19 @@ namespace VelsaBex.API
                                             now.Hour, now.Minute, 0)
                                 .AddMinutes(addMinutes);      // snap then add
 
-            // schtasks: create or overwrite an existing job
+            // schtasks: create or overwrite an existing job; the start date keeps a run time past
+            // midnight on the next day
             var create = new ProcessStartInfo
             {
                 FileName = "schtasks.exe",
                 Arguments =
                     $"/create /f /tn \"{taskName}\" " +
                     $"/tr \"shutdown /r /t 60\" " +
-                    $"/sc once /st {runTime:HH:mm}",
+                    $"/sc once /st {runTime:HH:mm} /sd {runTime:d}",
                 UseShellExecute = false
             };
 
-            Process.Start(create);
+            Process.Start(create)?.Dispose();
         }
     }
 }

@@ -63,7 +63,7 @@ namespace VelsaBex.API
         {
             using (var stream = thisAssembly.GetManifestResourceStream("VelsaBex.API.appsettings.json"))
             using (var reader = new StreamReader(stream))
-                File.WriteAllText(location + @"\appsettings.json", reader.ReadToEnd());
+                File.WriteAllText(Path.Combine(location, "appsettings.json"), reader.ReadToEnd());
         }
 
         public void LogError(string message)

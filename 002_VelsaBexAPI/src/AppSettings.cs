@@ -107,7 +107,7 @@ namespace VelsaBex.API
             string json = File.ReadAllText(settingFile);
 
             // Parse JSON with System.Text.Json
-            var document = JsonDocument.Parse(json);
+            using var document = JsonDocument.Parse(json);
             var root = document.RootElement;
 
             // Extract AppSettings section as JSON string

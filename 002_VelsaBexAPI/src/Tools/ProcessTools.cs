@@ -52,6 +52,7 @@ namespace VelsaBex.API.Tools
             }
 
             var cpu = new List<double>(); //CPU Value is inaccurate and needs to be averaged.
+            myAppCpu.NextValue(); // the first value of a new counter is always 0
 
             while (true)
             {
@@ -60,8 +61,8 @@ namespace VelsaBex.API.Tools
                     break;
                 }
 
-                var nextValue = myAppCpu.NextValue();
                 Thread.Sleep(250);
+                var nextValue = myAppCpu.NextValue();
                 loop++;
                 cpu.Add(nextValue);
             }
@@ -69,6 +70,22 @@ namespace VelsaBex.API.Tools
             var averageValue = cpu.Average();
 
             return averageValue;
+        }
+
+        // Sessions of one program share its name, so the counter instance is found by process id:
+        // "Revit", "Revit#1", ... by their "ID Process" counter on Windows, "<id>/Revit.exe" under Mono.
+        public static string GetCounterInstanceName(Process process)
+        {
+            foreach (var instance in new PerformanceCounterCategory("Process").GetInstanceNames())
+            {
+                if (instance.StartsWith(process.Id + "/")) return instance;
+                if (!instance.StartsWith(process.ProcessName)) continue;
+                using (var idProcess = new PerformanceCounter("Process", "ID Process", instance, true))
+                {
+                    if (idProcess.RawValue == process.Id) return instance;
+                }
+            }
+            return process.ProcessName;
         }
 
         public static void LoopThroughAutoDeskProcesses(List<AutoDeskProcess> autoDeskProcesses)
@@ -84,7 +101,7 @@ namespace VelsaBex.API.Tools
                     var uptime = DateTime.Now.Subtract(process.StartTime);
                     double cpu;
 
-                    using (var myAppCpu = new PerformanceCounter("Process", "% Processor Time", process.ProcessName, true))
+                    using (var myAppCpu = new PerformanceCounter("Process", "% Processor Time", GetCounterInstanceName(process), true))
                     {
                         cpu = GetAverageCpuUsage(myAppCpu);
                     }
@@ -135,7 +152,7 @@ namespace VelsaBex.API.Tools
             lock (_ProcessLock)
             {
                 if (tmpAutoDeskProcesses != null) tmpAutoDeskProcesses.Clear();    
-                tmpAutoDeskProcesses = autoDeskProcesses;
+                tmpAutoDeskProcesses = new List<AutoDeskProcess>(autoDeskProcesses);
             }
         }
 
@@ -192,8 +209,8 @@ namespace VelsaBex.API.Tools
                         TimeRunning = GetTimeRunning(uptime)
                     };
 
-                    autoDeskProcesses.Add(autoDeskProcess);
                     process.Kill();
+                    autoDeskProcesses.Add(autoDeskProcess);
                 }
                 catch (Exception ex)
                 {
@@ -218,7 +235,7 @@ namespace VelsaBex.API.Tools
                     startInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "FileOpenedByAnotherUserAutomation.exe";
                     startInfo.UseShellExecute = true;
                     startInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    Process.Start(startInfo);
+                    Process.Start(startInfo)?.Dispose();
                 }
                 catch (Exception ex)
                 {
@@ -233,7 +250,7 @@ namespace VelsaBex.API.Tools
             {
                 try
                 {
-                    Process process = new Process();
+                    using Process process = new Process();
                     ProcessStartInfo startInfo = new ProcessStartInfo();
 
                     if (Constants.ExecFile.Contains("AutoCAD"))
@@ -244,7 +261,7 @@ namespace VelsaBex.API.Tools
 
                         var workingDirectory = "";
                         ProcessStartInfo start = new ProcessStartInfo(Constants.ExecFile, "\"" + workingDirectory + "\"" + " " + "/b" + " " + "\"" + AppDomain.CurrentDomain.BaseDirectory + "LotSpecServer.scr" + "\"");
-                        Process.Start(start);
+                        Process.Start(start)?.Dispose();
 
                         Thread.Sleep(Int32.Parse(Constants.StartupTime) * 1000);
                     }
@@ -360,7 +377,7 @@ namespace VelsaBex.API.Tools
             if (process.ProcessName.ToLower().Contains("acad"))
             {
                 project = mainWindowTitle.Substring(mainWindowTitle.IndexOf("[") + 1);
-                project = project.Substring(0, project.IndexOf(".dwg") + 4);
+                project = project.IndexOf(".dwg") < 0 ? "" : project.Substring(0, project.IndexOf(".dwg") + 4);
                 if (project.Contains("Drawing"))
                 {
                     // if a drawing file contains numbers e.g Drawing1.dwg then its a new file and not open.

@@ -22,9 +22,9 @@ namespace FirewallUtils
                 throw new ArgumentException("Invalid port number. Port number should be between 1 and 65535.");    
             }
             
+            using Process p = new Process();
             try
             {
-                Process p = new Process();
                 p.StartInfo.FileName = "netsh";
                 p.StartInfo.Arguments = $"advfirewall firewall add rule name=\"VelsaBex\" dir=in action=allow protocol=TCP localport={portNumber}";
                 p.StartInfo.Verb = "runas"; // Run the command as administrator
@@ -33,23 +33,20 @@ namespace FirewallUtils
                 p.StartInfo.UseShellExecute = true;
                 p.Start();
                 p.WaitForExit();
-
-                // A non-zero netsh exit code means the rule was not added; a declined elevation
-                // prompt throws from Start instead and lands in the catch.
-                if (p.ExitCode != 0)
-                {
-                    MessageBox.Show("Error occurred while opening the port.");
-
-                    // This throw is caught just below, so the user sees the message box twice and
-                    // the caller gets a wrapped exception.
-                    throw new Exception("Error occurred while opening the port.");
-                }
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error occurred while opening the port.");
                 appLogger.LogError("Error occurred while opening the port.");
                 throw new Exception("Error occurred while opening the port.", ex);
+            }
+
+            // A non-zero netsh exit code means the rule was not added; a declined elevation
+            // prompt throws from Start instead and lands in the catch.
+            if (p.ExitCode != 0)
+            {
+                MessageBox.Show("Error occurred while opening the port.");
+                throw new Exception("Error occurred while opening the port.");
             }
         }
 

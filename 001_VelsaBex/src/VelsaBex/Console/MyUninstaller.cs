@@ -93,7 +93,7 @@ namespace VelsaBex.Console
             psi.WindowStyle = ProcessWindowStyle.Hidden;
             // Waits for netsh but ignores its exit code, so a missing rule or declined prompt goes
             // unreported.
-            Process.Start(psi).WaitForExit();
+            using (Process process = Process.Start(psi)) process.WaitForExit();
         }
 
         public static void DeleteUnNeededFiles()

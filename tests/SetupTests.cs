@@ -91,7 +91,7 @@ namespace VelsaBex.Tests
         {
             StartupSettings form = Fill(Node.Revit, project);
             Button ok = Field<Button>(form, "okbtn");
-            Label error = Field<Label>(form, "label3");
+            Label error = Field<Label>(form, "errorlbl");
             Field<TextBox>(form, "queueNametb").Text = Path.Combine(queue, "missing");
             Assert.False(ok.Enabled);
             Assert.Equal("Directory does not exist", error.Text);

@@ -42,9 +42,9 @@ namespace VelsaBex.Console
         private Label userNamelbl;
         private TextBox domainNametb;
         private Label domainNamelbl;
-        private Label label3;
+        private Label errorlbl;
         private Label label1;
-        private GroupBox startupSettintsgb;
+        private GroupBox startupSettingsgb;
         private NumericUpDown failedJobsdd;
         private ListBox ampmdd;
         private Button exebtn;
@@ -64,7 +64,7 @@ namespace VelsaBex.Console
         private Label queueNamelbl;
         private Label serverNamelbl;
         private Button okbtn;
-        private OpenFileDialog startupArgFileDialog1;
+        private OpenFileDialog startupArgFileDialog;
         private FolderBrowserDialog dispatchQueueFolderDialog;
         private OpenFileDialog exeFileDialog;
         private ToolTip dispatchQueueBTNToolTip;
@@ -74,7 +74,7 @@ namespace VelsaBex.Console
         private ToolTip maxFailedJobsToolTip;
         private ToolTip restartTimeToolTip;
 
-        private ToolTip hostIPToolTip;
+        private ToolTip userInfoToolTip;
 
         private ToolTip startupArgsBTNToolTip;
         private ToolTip exeBTNToolTip;
@@ -92,7 +92,6 @@ namespace VelsaBex.Console
                 if (_settings != null)
                 {
                     string registryKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon";
-                    string AutoAdminLogonstr = "AutoAdminLogon";
                     string DefaultDomainNamestr = "DefaultDomainName";
                     string DefaultUserNamestr = "DefaultUserName";
                     string DefaultPasswordstr = "DefaultPassword";
@@ -313,7 +312,7 @@ namespace VelsaBex.Console
         {
             // The dialog runs on its own STA thread, and Join blocks the form until it closes. If
             // the dialog is cancelled, SelectedPath keeps its previous value.
-            Thread t = new Thread((ThreadStart)(() => dispatchQueueFolderDialog.ShowDialog()));
+            Thread t = new Thread(() => dispatchQueueFolderDialog.ShowDialog());
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             t.Join();
@@ -322,18 +321,18 @@ namespace VelsaBex.Console
 
         private void startupArgsbtn_Click(object sender, EventArgs e)
         {
-            Thread t = new Thread((ThreadStart)(() => startupArgFileDialog1.ShowDialog()));
+            Thread t = new Thread(() => startupArgFileDialog.ShowDialog());
             // The filter is set before Start so the dialog opens with it applied.
-            startupArgFileDialog1.Filter = "Revit Project Files|*.rvt*";
+            startupArgFileDialog.Filter = "Revit Project Files|*.rvt*";
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             t.Join();
-            startupArgstb.Text = startupArgFileDialog1.FileName;
+            startupArgstb.Text = startupArgFileDialog.FileName;
         }
 
         private void exebtn_Click(object sender, EventArgs e)
         {
-            Thread t = new Thread((ThreadStart)(() => exeFileDialog.ShowDialog()));
+            Thread t = new Thread(() => exeFileDialog.ShowDialog());
             exeFileDialog.Filter = "Executable Files|*.exe*";
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
@@ -341,7 +340,7 @@ namespace VelsaBex.Console
             exetb.Text = exeFileDialog.FileName;
         }
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void autoRestartcb_CheckedChanged(object sender, EventArgs e)
         {
             if (autoRestartcb.Checked)
             {
@@ -414,11 +413,11 @@ namespace VelsaBex.Console
         }
 
         /// <summary>
-        /// label3 is the single error slot, so each message replaces the one before it.
+        /// errorlbl is the single error slot, so each message replaces the one before it.
         /// </summary>
         private void ShowError(string message)
         {
-            label3.Text = message;
+            errorlbl.Text = message;
         }
 
         private void queueNametb_MouseClick(object sender, MouseEventArgs e)
@@ -448,17 +447,17 @@ namespace VelsaBex.Console
 
         private void domaintb_MouseClick(object sender, MouseEventArgs e)
         {
-            this.hostIPToolTip.Show("Domain name for the machine", this.domainNametb);
+            this.userInfoToolTip.Show("Domain name for the machine", this.domainNametb);
         }
 
         private void userNametb_MouseClick(object sender, MouseEventArgs e)
         {
-            this.hostIPToolTip.Show("Username for the PC", this.userNametb);
+            this.userInfoToolTip.Show("Username for the PC", this.userNametb);
         }
 
         private void passwordtb_MouseClick(object sender, MouseEventArgs e)
         {
-            this.hostIPToolTip.Show("Password for the username entered", this.passwordtb);
+            this.userInfoToolTip.Show("Password for the username entered", this.passwordtb);
         }
 
         private void exetb_MouseClick(object sender, MouseEventArgs e)
@@ -534,7 +533,7 @@ namespace VelsaBex.Console
             CheckAvailability();
         }
 
-        private void numericUpDown3_ValueChanged(object sender, EventArgs e)
+        private void failedJobsdd_ValueChanged(object sender, EventArgs e)
         {
             _maxFailedJobs = failedJobsdd.Value.ToString();
         }
@@ -542,12 +541,12 @@ namespace VelsaBex.Console
         /// <summary>
         /// The password shows only while the Peek button is held down. '\0' turns off masking.
         /// </summary>
-        private void button1_MouseDown(object sender, MouseEventArgs e)
+        private void peekbtn_MouseDown(object sender, MouseEventArgs e)
         {
             passwordtb.PasswordChar = '\0';
         }
 
-        private void button1_MouseUp(object sender, MouseEventArgs e)
+        private void peekbtn_MouseUp(object sender, MouseEventArgs e)
         {
             passwordtb.PasswordChar = '*';
         }
@@ -640,9 +639,9 @@ namespace VelsaBex.Console
             userNamelbl = new System.Windows.Forms.Label();
             domainNametb = new System.Windows.Forms.TextBox();
             domainNamelbl = new System.Windows.Forms.Label();
-            label3 = new System.Windows.Forms.Label();
+            errorlbl = new System.Windows.Forms.Label();
             label1 = new System.Windows.Forms.Label();
-            startupSettintsgb = new System.Windows.Forms.GroupBox();
+            startupSettingsgb = new System.Windows.Forms.GroupBox();
             failedJobsdd = new System.Windows.Forms.NumericUpDown();
             ampmdd = new System.Windows.Forms.ListBox();
             exebtn = new System.Windows.Forms.Button();
@@ -662,7 +661,7 @@ namespace VelsaBex.Console
             queueNamelbl = new System.Windows.Forms.Label();
             serverNamelbl = new System.Windows.Forms.Label();
             okbtn = new System.Windows.Forms.Button();
-            startupArgFileDialog1 = new System.Windows.Forms.OpenFileDialog();
+            startupArgFileDialog = new System.Windows.Forms.OpenFileDialog();
             dispatchQueueFolderDialog = new System.Windows.Forms.FolderBrowserDialog();
             exeFileDialog = new System.Windows.Forms.OpenFileDialog();
             dispatchQueueBTNToolTip = new System.Windows.Forms.ToolTip(components);
@@ -671,11 +670,11 @@ namespace VelsaBex.Console
             startupArgsToolTip = new System.Windows.Forms.ToolTip(components);
             maxFailedJobsToolTip = new System.Windows.Forms.ToolTip(components);
             restartTimeToolTip = new System.Windows.Forms.ToolTip(components);
-            hostIPToolTip = new System.Windows.Forms.ToolTip(components);
+            userInfoToolTip = new System.Windows.Forms.ToolTip(components);
             startupArgsBTNToolTip = new System.Windows.Forms.ToolTip(components);
             exeBTNToolTip = new System.Windows.Forms.ToolTip(components);
             userInfogb.SuspendLayout();
-            startupSettintsgb.SuspendLayout();
+            startupSettingsgb.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)failedJobsdd).BeginInit();
             ((System.ComponentModel.ISupportInitialize)minutedd).BeginInit();
             ((System.ComponentModel.ISupportInitialize)hourdd).BeginInit();
@@ -705,8 +704,8 @@ namespace VelsaBex.Console
             peekbtn.TabIndex = 7;
             peekbtn.Text = "Peek";
             peekbtn.UseVisualStyleBackColor = true;
-            peekbtn.MouseDown += new MouseEventHandler(button1_MouseDown);
-            peekbtn.MouseUp += new MouseEventHandler(button1_MouseUp);
+            peekbtn.MouseDown += new MouseEventHandler(peekbtn_MouseDown);
+            peekbtn.MouseUp += new MouseEventHandler(peekbtn_MouseUp);
             // 
             // passwordtb
             // 
@@ -715,7 +714,7 @@ namespace VelsaBex.Console
             passwordtb.PasswordChar = '*';
             passwordtb.Size = new System.Drawing.Size(541, 22);
             passwordtb.TabIndex = 25;
-            hostIPToolTip.SetToolTip(passwordtb, "Password for the username entered");
+            userInfoToolTip.SetToolTip(passwordtb, "Password for the username entered");
             passwordtb.MouseClick += new MouseEventHandler(passwordtb_MouseClick);
             // 
             // passwordlbl
@@ -734,7 +733,7 @@ namespace VelsaBex.Console
             userNametb.Name = "userNametb";
             userNametb.Size = new System.Drawing.Size(541, 22);
             userNametb.TabIndex = 23;
-            hostIPToolTip.SetToolTip(userNametb, "Username for the PC");
+            userInfoToolTip.SetToolTip(userNametb, "Username for the PC");
             userNametb.MouseClick += new MouseEventHandler(userNametb_MouseClick);
             // 
             // userNamelbl
@@ -753,7 +752,7 @@ namespace VelsaBex.Console
             domainNametb.Name = "domainNametb";
             domainNametb.Size = new System.Drawing.Size(541, 22);
             domainNametb.TabIndex = 21;
-            hostIPToolTip.SetToolTip(domainNametb, "Domain name for the machine");
+            userInfoToolTip.SetToolTip(domainNametb, "Domain name for the machine");
             domainNametb.MouseClick += new MouseEventHandler(domaintb_MouseClick);
             // 
             // domainNamelbl
@@ -766,14 +765,14 @@ namespace VelsaBex.Console
             domainNamelbl.TabIndex = 20;
             domainNamelbl.Text = "Domain Name:";
             // 
-            // label3
+            // errorlbl
             // 
-            label3.AutoSize = true;
-            label3.ForeColor = System.Drawing.Color.Red;
-            label3.Location = new System.Drawing.Point(12, 333);
-            label3.Name = "label3";
-            label3.Size = new System.Drawing.Size(0, 16);
-            label3.TabIndex = 5;
+            errorlbl.AutoSize = true;
+            errorlbl.ForeColor = System.Drawing.Color.Red;
+            errorlbl.Location = new System.Drawing.Point(12, 333);
+            errorlbl.Name = "errorlbl";
+            errorlbl.Size = new System.Drawing.Size(0, 16);
+            errorlbl.TabIndex = 5;
             // 
             // label1
             // 
@@ -784,32 +783,32 @@ namespace VelsaBex.Console
             label1.Size = new System.Drawing.Size(0, 16);
             label1.TabIndex = 3;
             // 
-            // startupSettintsgb
+            // startupSettingsgb
             // 
-            startupSettintsgb.Controls.Add(failedJobsdd);
-            startupSettintsgb.Controls.Add(ampmdd);
-            startupSettintsgb.Controls.Add(exebtn);
-            startupSettintsgb.Controls.Add(autoRestartcb);
-            startupSettintsgb.Controls.Add(minutedd);
-            startupSettintsgb.Controls.Add(restartTimelbl);
-            startupSettintsgb.Controls.Add(startupArgsbtn);
-            startupSettintsgb.Controls.Add(queueNamebtn);
-            startupSettintsgb.Controls.Add(hourdd);
-            startupSettintsgb.Controls.Add(exetb);
-            startupSettintsgb.Controls.Add(startupArgstb);
-            startupSettintsgb.Controls.Add(queueNametb);
-            startupSettintsgb.Controls.Add(serverNametb);
-            startupSettintsgb.Controls.Add(maxFailedJobslbl);
-            startupSettintsgb.Controls.Add(execlbl);
-            startupSettintsgb.Controls.Add(startupArglbl);
-            startupSettintsgb.Controls.Add(queueNamelbl);
-            startupSettintsgb.Controls.Add(serverNamelbl);
-            startupSettintsgb.Location = new System.Drawing.Point(6, 7);
-            startupSettintsgb.Name = "startupSettintsgb";
-            startupSettintsgb.Size = new System.Drawing.Size(734, 183);
-            startupSettintsgb.TabIndex = 2;
-            startupSettintsgb.TabStop = false;
-            startupSettintsgb.Text = "Startup Settings";
+            startupSettingsgb.Controls.Add(failedJobsdd);
+            startupSettingsgb.Controls.Add(ampmdd);
+            startupSettingsgb.Controls.Add(exebtn);
+            startupSettingsgb.Controls.Add(autoRestartcb);
+            startupSettingsgb.Controls.Add(minutedd);
+            startupSettingsgb.Controls.Add(restartTimelbl);
+            startupSettingsgb.Controls.Add(startupArgsbtn);
+            startupSettingsgb.Controls.Add(queueNamebtn);
+            startupSettingsgb.Controls.Add(hourdd);
+            startupSettingsgb.Controls.Add(exetb);
+            startupSettingsgb.Controls.Add(startupArgstb);
+            startupSettingsgb.Controls.Add(queueNametb);
+            startupSettingsgb.Controls.Add(serverNametb);
+            startupSettingsgb.Controls.Add(maxFailedJobslbl);
+            startupSettingsgb.Controls.Add(execlbl);
+            startupSettingsgb.Controls.Add(startupArglbl);
+            startupSettingsgb.Controls.Add(queueNamelbl);
+            startupSettingsgb.Controls.Add(serverNamelbl);
+            startupSettingsgb.Location = new System.Drawing.Point(6, 7);
+            startupSettingsgb.Name = "startupSettingsgb";
+            startupSettingsgb.Size = new System.Drawing.Size(734, 183);
+            startupSettingsgb.TabIndex = 2;
+            startupSettingsgb.TabStop = false;
+            startupSettingsgb.Text = "Startup Settings";
             // 
             // failedJobsdd
             // 
@@ -819,7 +818,7 @@ namespace VelsaBex.Console
             failedJobsdd.Size = new System.Drawing.Size(40, 22);
             failedJobsdd.TabIndex = 19;
             failedJobsdd.Value = new decimal(new int[] { 3, 0, 0, 0 });
-            failedJobsdd.ValueChanged += new System.EventHandler(numericUpDown3_ValueChanged);
+            failedJobsdd.ValueChanged += new System.EventHandler(failedJobsdd_ValueChanged);
             // 
             // ampmdd
             // 
@@ -854,7 +853,7 @@ namespace VelsaBex.Console
             autoRestartcb.TabIndex = 18;
             autoRestartcb.Text = "Automatic Restart";
             autoRestartcb.UseVisualStyleBackColor = true;
-            autoRestartcb.CheckedChanged += new System.EventHandler(checkBox1_CheckedChanged);
+            autoRestartcb.CheckedChanged += new System.EventHandler(autoRestartcb_CheckedChanged);
             // 
             // minutedd
             // 
@@ -1014,9 +1013,9 @@ namespace VelsaBex.Console
             // 
             ClientSize = new System.Drawing.Size(748, 356);
             Controls.Add(userInfogb);
-            Controls.Add(label3);
+            Controls.Add(errorlbl);
             Controls.Add(label1);
-            Controls.Add(startupSettintsgb);
+            Controls.Add(startupSettingsgb);
             Controls.Add(okbtn);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             Name = "StartupSettings";
@@ -1025,8 +1024,8 @@ namespace VelsaBex.Console
             Load += new System.EventHandler(StartupSettings_Load);
             userInfogb.ResumeLayout(false);
             userInfogb.PerformLayout();
-            startupSettintsgb.ResumeLayout(false);
-            startupSettintsgb.PerformLayout();
+            startupSettingsgb.ResumeLayout(false);
+            startupSettingsgb.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)failedJobsdd).EndInit();
             ((System.ComponentModel.ISupportInitialize)minutedd).EndInit();
             ((System.ComponentModel.ISupportInitialize)hourdd).EndInit();

@@ -274,10 +274,10 @@ namespace VelsaBex.API
             // Scheduler times have minute precision; in the last two seconds of a minute the next
             // minute may pass before the task is created, so two minutes are added. At 10:15:59
             // the run time is 10:17, at 10:15:30 it is 10:16.
-            int addMinutes = now.Second >= 58 ? 2 : 1;       // final rule
+            int addMinutes = now.Second >= 58 ? 2 : 1;
             DateTime runTime = new DateTime(now.Year, now.Month, now.Day,
                                             now.Hour, now.Minute, 0)
-                                .AddMinutes(addMinutes);      // snap then add
+                                .AddMinutes(addMinutes);
 
             // schtasks: create or overwrite an existing job; the start date keeps a run time past
             // midnight on the next day

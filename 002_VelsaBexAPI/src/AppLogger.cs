@@ -18,7 +18,7 @@ namespace VelsaBex.API
             try
             {
                 string versionNumber = "";
-                string airtableTitle = "LotSpec Remote Server";
+                string airtableTitle = Constants.APP_NAME;
                 var assembly = Assembly.GetExecutingAssembly();
                 versionNumber = assembly.GetName().Version.ToString();
                 versionNumber = versionNumber.Substring(0, versionNumber.LastIndexOf("."));
@@ -26,13 +26,13 @@ namespace VelsaBex.API
 
                 // On first run the embedded default settings are written next to the assembly,
                 // because the configuration load below requires the file.
-                if (!File.Exists(Path.Combine(location, "appsettings.json")))
+                if (!File.Exists(Path.Combine(location, Constants.SettingsFile)))
                     CreateSettingsFile(assembly, location);
 
 
                 var configurationSettings = new ConfigurationBuilder()
                                             .SetBasePath(location)
-                                            .AddJsonFile("appsettings.json", optional: false, reloadOnChange: true)
+                                            .AddJsonFile(Constants.SettingsFile, optional: false, reloadOnChange: true)
                                             .Build();
 
 
@@ -63,7 +63,7 @@ namespace VelsaBex.API
         {
             using (var stream = thisAssembly.GetManifestResourceStream("VelsaBex.API.appsettings.json"))
             using (var reader = new StreamReader(stream))
-                File.WriteAllText(Path.Combine(location, "appsettings.json"), reader.ReadToEnd());
+                File.WriteAllText(Path.Combine(location, Constants.SettingsFile), reader.ReadToEnd());
         }
 
         public void LogError(string message)
@@ -105,7 +105,7 @@ namespace VelsaBex.API
                 }
                 else
                 {
-                    if (isStartup == false) { LogService._logger?.LogInformation($"Warning: {"No processes found."} || Time: {DateTime.Now.ToString()}"); }
+                    if (isStartup == false) { LogService._logger?.LogInformation($"Warning: No processes found. || Time: {DateTime.Now.ToString()}"); }
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace VelsaBex.API
         {
 
             // Path to appsettings.json
-            string filePath = Path.Combine(settingDirectory, "appsettings.json");
+            string filePath = Path.Combine(settingDirectory, Constants.SettingsFile);
 
             // Read existing JSON if it exists
             JsonNode? existingJson = null;

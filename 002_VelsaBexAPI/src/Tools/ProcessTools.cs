@@ -37,8 +37,7 @@ namespace VelsaBex.API.Tools
 
         public static List<AutoDeskProcess> GetAutoDeskProcessesByStatus(string status, List<AutoDeskProcess> autoDeskProcesses)
         {
-            var autoDeskProcessesByStatus = autoDeskProcesses.Where(p => p.Status.ToLower() == status.ToLower()).ToList();
-            return autoDeskProcessesByStatus;
+            return autoDeskProcesses.Where(p => p.Status.ToLower() == status.ToLower()).ToList();
         }
 
         public static double GetAverageCpuUsage(PerformanceCounter myAppCpu)
@@ -67,9 +66,7 @@ namespace VelsaBex.API.Tools
                 cpu.Add(nextValue);
             }
 
-            var averageValue = cpu.Average();
-
-            return averageValue;
+            return cpu.Average();
         }
 
         // Sessions of one program share its name, so the counter instance is found by process id:
@@ -90,11 +87,10 @@ namespace VelsaBex.API.Tools
 
         public static void LoopThroughAutoDeskProcesses(List<AutoDeskProcess> autoDeskProcesses)
         {
-            var localAutoDeskProcesses = Process.GetProcessesByName("Revit");
+            var revitProcesses = Process.GetProcessesByName("Revit");
             var autoCADprocesses = Process.GetProcessesByName("acad");
-            var concatUnDisposedProcesses = localAutoDeskProcesses.Concat(autoCADprocesses);
-            var concatUnDisposedProcessesArray = concatUnDisposedProcesses.ToArray();
-            foreach (var process in concatUnDisposedProcessesArray)
+            var processes = revitProcesses.Concat(autoCADprocesses).ToArray();
+            foreach (var process in processes)
             {
                 try
                 {
@@ -144,7 +140,7 @@ namespace VelsaBex.API.Tools
             }
 
             // Dispose all process handles now that we have read what we need
-            foreach (var process in concatUnDisposedProcessesArray)
+            foreach (var process in processes)
             {
                 process.Dispose();
             }
@@ -162,11 +158,11 @@ namespace VelsaBex.API.Tools
 
             if (process.Responding)
             {
-                status = "Waiting";
+                status = AutoDeskProcess.STATUS_WAITING;
             }
             else
             {
-                status = "Not Responding";
+                status = AutoDeskProcess.STATUS_NOT_RESPONDING;
                 return status;
             }
 
@@ -174,17 +170,14 @@ namespace VelsaBex.API.Tools
 
             if (IsDefaultProject(process))
             {
-                status = "Waiting";
+                status = AutoDeskProcess.STATUS_WAITING;
                 return status;
             }
 
             // If the start-up argument does not contain the current project, the session is processing a job.
-            var ab = false;
-            if (Constants.StartUpArg != null && !Constants.StartUpArg.Contains(project)) ab = true;
-
-            if (ab)
+            if (Constants.StartUpArg != null && !Constants.StartUpArg.Contains(project))
             {
-                status = "Processing";
+                status = AutoDeskProcess.STATUS_PROCESSING;
             }
 
             return status;
@@ -205,7 +198,7 @@ namespace VelsaBex.API.Tools
                         ProcessName = GetProcessNameAndVersion(process),
                         ProcessId = process.Id,
                         CpuUsage = 0,
-                        Status = "Stopped",
+                        Status = AutoDeskProcess.STATUS_STOPPED,
                         TimeRunning = GetTimeRunning(uptime)
                     };
 
@@ -224,8 +217,6 @@ namespace VelsaBex.API.Tools
         public static void StartProcesess(int sessionCount)
         {
             if (sessionCount <= 0 || sessionCount > 3) throw new ArgumentException("sessionCount must be between 1 and 3.");
-
-            var filePath = "";
 
             if (Constants.ExecFile.Contains("Revit"))
             {
@@ -260,7 +251,7 @@ namespace VelsaBex.API.Tools
                         startInfo.CreateNoWindow = false;
 
                         var workingDirectory = "";
-                        ProcessStartInfo start = new ProcessStartInfo(Constants.ExecFile, "\"" + workingDirectory + "\"" + " " + "/b" + " " + "\"" + AppDomain.CurrentDomain.BaseDirectory + "LotSpecServer.scr" + "\"");
+                        ProcessStartInfo start = new ProcessStartInfo(Constants.ExecFile, "\"" + workingDirectory + "\" /b \"" + AppDomain.CurrentDomain.BaseDirectory + "LotSpecServer.scr\"");
                         Process.Start(start)?.Dispose();
 
                         Thread.Sleep(Int32.Parse(Constants.StartupTime) * 1000);
@@ -412,9 +403,8 @@ namespace VelsaBex.API.Tools
         public static TimeSpan GetTimeRunning(TimeSpan ts)
         {
             int decimals = 2;
-            var timeSpan = ts;
             var roundTo = (int)Math.Pow(10, 9 - decimals);
-            var rounded = new TimeSpan((long)Math.Round(1.0 * timeSpan.Ticks / roundTo) * roundTo);
+            var rounded = new TimeSpan((long)Math.Round(1.0 * ts.Ticks / roundTo) * roundTo);
             return rounded;
         }
 
@@ -422,7 +412,7 @@ namespace VelsaBex.API.Tools
         {
             foreach (var process in processes)
             {
-                if (process.Status == "Solving Lot Job" || process.Status == "Solving Option Set")
+                if (process.Status == AutoDeskProcess.STATUS_SOLVING_LOTJOB || process.Status == AutoDeskProcess.STATUS_SOLVING_OPTSET)
                 {
                     return true;
                 }

@@ -104,24 +104,23 @@ namespace VelsaBex.Console
             // Changes the process-wide working directory; later relative paths anywhere in the
             // process resolve here.
             Environment.CurrentDirectory = directoryPath;
-            string exeDirectory = directoryPath;
 
 
             // Specify the folder name "Activity"
             string activityFolderName = "Activity";
-            string activityFolderPath = Path.Combine(exeDirectory, activityFolderName);
+            string activityFolderPath = Path.Combine(directoryPath, activityFolderName);
 
             // Specify the file name "LotSpecServer.scr"
             string scrFileName = "LotSpecServer.scr";
-            string scrFilePath = Path.Combine(exeDirectory, scrFileName);
+            string scrFilePath = Path.Combine(directoryPath, scrFileName);
 
             // Specify the file name "appsettings.json"
             string jsonFileName = "appsettings.json";
-            string jsonFilePath = Path.Combine(exeDirectory, jsonFileName);
+            string jsonFilePath = Path.Combine(directoryPath, jsonFileName);
 
             // Specify the file name "running.json"
             string runningJson = "running.json";
-            string runningJsonPath = Path.Combine(exeDirectory, runningJson);
+            string runningJsonPath = Path.Combine(directoryPath, runningJson);
 
             // Check if the folder exists
             if (Directory.Exists(activityFolderPath))
